@@ -14,6 +14,7 @@ using Oracle.DataAccess.Types;
 
 namespace Oracle.DataAccess.Client
 {
+    // 0 stands for a parameter given without a type.
     public enum OracleDbType
     {
         RefCursor = 1
