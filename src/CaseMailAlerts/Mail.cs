@@ -77,8 +77,7 @@ public class operation
             con.Open();
         }
         cmd = new OracleCommand(sqlst, con);
-        OracleDataReader Rdr = cmd.ExecuteReader();
-        return Rdr;
+        return cmd.ExecuteReader();
     }
 
     public void sqinsert(string sqin)
@@ -108,8 +107,7 @@ public class operation
             con.Open();
         }
         cmd = new OracleCommand(sqin, con);
-        int val = cmd.ExecuteNonQuery();
-        return val;
+        return cmd.ExecuteNonQuery();
     }
 
     public void sqdelete(string sqin)
@@ -392,7 +390,7 @@ namespace CaseMailAlerts
                            "<br/>" +
                            "<p> ********* This is a System Generated Mail Please Do not Reply ************</p>";
 
-                String Str = WebServiceQUARAVIO.MailSend("Legal Dashboard <donotreply@mail.example>", StrMailTo, StrMailCC, StrMailBCC, "Case Status Update Dashboard", MessageBody);
+                WebServiceQUARAVIO.MailSend("Legal Dashboard <donotreply@mail.example>", StrMailTo, StrMailCC, StrMailBCC, "Case Status Update Dashboard", MessageBody);
             }
 
         }        
