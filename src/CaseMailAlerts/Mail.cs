@@ -290,12 +290,12 @@ namespace CaseMailAlerts
 
         public void Mailer(string Region, string Div, string strMailTo, string strMailCC, string strMailBCC)
         {
-            string str1 = "";
+            string Qry = "";
             string EmailFrom = ""; 
             string StrMailTo = strMailTo;
             string StrMailCC = strMailCC;
             string StrMailBCC = strMailBCC + EmailFrom;
-            str1 = @"SELECT * 
+            Qry = @"SELECT * 
                       FROM (
                       SELECT REGION_CODE,DIVISION_CODE,
                       CASE WHEN DIFFERENCE>365 THEN '8' 
@@ -338,7 +338,7 @@ namespace CaseMailAlerts
                       )) WHERE MAIL_SR NOT IN ('7') AND DIVISION_CODE=:DIV_CD AND  REGION_CODE=:REGION_CD
                       ORDER BY 2,1,TO_NUMBER(MAIL_SR)";
 
-            DataSet DS1 = oper.DTSET(str1, new OracleParameter[] { new OracleParameter("DIV_CD", Div), new OracleParameter("REGION_CD", Region) });
+            DataSet DS1 = oper.DTSET(Qry, new OracleParameter[] { new OracleParameter("DIV_CD", Div), new OracleParameter("REGION_CD", Region) });
             string MessageBody =
                 @"<html>
                     <head>
